@@ -1,10 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
-using HiPatchService;
-using PatcherEngine;
 using Zenlefen.Network;
-using Zenlefen.Logger;
 using Zenlefen.ProdUpdateServer.Common;
 using Zenlefen.Utilities;
 using System.ServiceProcess;
