@@ -24,9 +24,15 @@ namespace Zenlefen.Patcher.Tests
             }
         }
 
-        public string ServiceFile => Path.Combine(Dir, "HiPatchService.service");
+        public string ServiceFile
+        {
+            get { return Path.Combine(Dir, "HiPatchService.service"); }
+        }
 
-        public string Log => File.ReadAllText(Path.Combine(Dir, "ZenleFenUpdateInstallLog.txt"));
+        public string Log
+        {
+            get { return File.ReadAllText(Path.Combine(Dir, "ZenleFenUpdateInstallLog.txt")); }
+        }
 
         public Process Start(string exe, params string[] args)
         {
