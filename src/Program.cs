@@ -117,16 +117,10 @@ namespace Zenlefen.Patcher
 
         static void RestartService()
         {
-            try
-            {
-                StopService();
-                System.Threading.Thread.Sleep(500);
-                StartService();
-                System.Threading.Thread.Sleep(500);
-            }
-            catch
-            {
-            }
+            if (!StopService()) throw new Exception("Failed to stop service for restart");
+            System.Threading.Thread.Sleep(500);
+            if (!StartService()) throw new Exception("Failed to start service for restart");
+            System.Threading.Thread.Sleep(500);
         }
 
 		static void UpdatePatcher(string[] tokens)
@@ -252,6 +246,11 @@ namespace Zenlefen.Patcher
                 KillUpdateProgressWindow(tempDir);
                 throw new Exception("Failed to restart service for update");
             }
+            if (!cpok)
+            {
+                KillUpdateProgressWindow(tempDir);
+                throw new Exception("Failed to copy files for update");
+            }
 
             Log("Patcher self-update is complete!");
 		    SetUpdateProgress(tempDir, 100);
@@ -272,23 +271,29 @@ namespace Zenlefen.Patcher
 			Log("Start service");
             ServiceController sc = null;
             sc = new ServiceController("HiPatchService");
-            sc.Start();
-            // WaitForStatus throws if Running is not reached in ten seconds, so a false return
-            // needs the status to change after the wait; most failures reach the caller as
-            // exceptions.
-            sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(10));
-            ServiceControllerStatus scs = sc.Status;
-            Log("Service status = " + scs.ToString());
-            sc.Close();
-		    return scs == ServiceControllerStatus.Running;
+            try
+            {
+                sc.Start();
+                // WaitForStatus throws if Running is not reached in ten seconds, so a false return
+                // needs the status to change after the wait; most failures reach the caller as
+                // exceptions.
+                sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(10));
+                ServiceControllerStatus scs = sc.Status;
+                Log("Service status = " + scs.ToString());
+                return scs == ServiceControllerStatus.Running;
+            }
+            finally
+            {
+                sc.Close();
+            }
        }
 
 		static bool StopService()
 		{
+            ServiceController sc = null;
             try
             {
                 Log("Stop service");
-                ServiceController sc = null;
                 sc = new ServiceController("HiPatchService");
                 if (sc.Status == ServiceControllerStatus.Stopped)
                 {
@@ -305,6 +310,7 @@ namespace Zenlefen.Patcher
             }
             catch
             {
+                if (sc != null) sc.Close();
                 return false;
             }
 		}
@@ -347,8 +353,8 @@ namespace Zenlefen.Patcher
                         client.API.RegisterInstall(myGUID, source + 300);
                     else
                         client.API.RegisterUnInstall(myGUID);
+                    client.Dispose();
                 }
-				client.Dispose();
 			}
 			catch(Exception ex)
 			{

@@ -57,7 +57,7 @@ namespace Zenlefen.Patcher.Tests
             File.WriteAllText(run.ServiceFile, "Running");
             Write(Path.Combine(run.Dir, "src", "app.dll"), "new");
             Write(Path.Combine(run.Dir, "src", "skins", "skin.xml", "inner.txt"), "a folder where dst has a file");
-            Update(run);
+            Assert.Equal(255, Update(run));
             Assert.Contains("Restore backup", run.Log);
             Assert.Equal("old", File.ReadAllText(Path.Combine(run.Dir, "dst", "app.dll")));
             Assert.Equal("Running", File.ReadAllText(run.ServiceFile));
