@@ -263,7 +263,7 @@ namespace Zenlefen.Patcher
             program = program.Replace("\"", "");
 			Log("Launching " + program);
 			System.Diagnostics.ProcessStartInfo ps = new System.Diagnostics.ProcessStartInfo(program);
-			System.Diagnostics.Process p = System.Diagnostics.Process.Start(ps);
+			System.Diagnostics.Process.Start(ps);
 		}
 
 		static bool StartService()
