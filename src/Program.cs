@@ -269,8 +269,7 @@ namespace Zenlefen.Patcher
 		static bool StartService()
 		{
 			Log("Start service");
-            ServiceController sc = null;
-            sc = new ServiceController("HiPatchService");
+            ServiceController sc = new ServiceController("HiPatchService");
             try
             {
                 sc.Start();
